@@ -434,7 +434,7 @@ namespace CaltaDor.Web.UI
             {
                 this.AllowCustomPaging = false;
             }
-            this.PagingMode = this.AllowCustomPaging && XmlFile == string.Empty ? PagingMode.Custom : PagingMode.Pager;
+            this.PagingMode = this.AllowCustomPaging && XmlFile == string.Empty ? PagingMode.NonCached : PagingMode.Cached;
 
             if (IsHighLight)
             {
@@ -880,7 +880,7 @@ namespace CaltaDor.Web.UI
         /// </summary>
         public void ClearCache()
         {
-            if (this.PagingMode == PagingMode.Pager)
+            if (this.PagingMode == PagingMode.Cached)
             {
                 Page.Cache.Remove(CacheKeyName);
             }
@@ -1051,7 +1051,7 @@ namespace CaltaDor.Web.UI
             if (SortField == string.Empty)
                 SortField = GetSortFieldFromDefaultSortColumn();
             pri_virtualRecordCount.RecordCount = 0;
-            if (this.PagingMode == PagingMode.Pager)
+            if (this.PagingMode == PagingMode.Cached)
             {
                 ClearCache();
                 GetAllData();
