@@ -858,7 +858,7 @@ namespace CaltaDor.Web.UI
             if (pri_virtualRecordCount.RecordCount <= 0)
             {
                 pri_virtualRecordCount = new VirtualRecordCount();
-                pri_virtualRecordCount.RecordCount = this.GetQueryVirtualCount();
+                pri_virtualRecordCount.RecordCount = IsXml ? GetMetaData(QueryCommand, GetConnectionString()).Rows.Count : this.GetQueryVirtualCount();
                 pri_virtualRecordCount.RecordsInLastPage = PageSize;
 
                 int pageCount = pri_virtualRecordCount.RecordCount / PageSize;
