@@ -1,0 +1,31 @@
+#!/usr/bin/env bash
+# Builds the library and serves example/ on 127.0.0.1: nginx (port 8480) in front of
+# fastcgi-mono-server4 (port 9480). "scripts/example.sh stop" stops what it started.
+set -euo pipefail
+root=$(cd "$(dirname "$0")/.." && pwd)
+run=$root/.run
+
+stop() {
+	for name in nginx fastcgi; do
+		if [ -f "$run/$name.pid" ]; then
+			pid=$(cat "$run/$name.pid")
+			kill "$pid" 2>/dev/null || true
+			for i in $(seq 50); do kill -0 "$pid" 2>/dev/null || break; sleep 0.2; done
+			rm -f "$run/$name.pid"
+		fi
+	done
+}
+
+stop
+[ "${1:-}" = stop ] && exit 0
+mkdir -p "$run" "$root/example/bin"
+dotnet build "$root/src/CaltaDor.Web.UI.csproj" -c Release -nologo -v q
+cp "$root/src/bin/Release/net48/CaltaDor.Web.UI.dll" "$root/example/bin/"
+fastcgi-mono-server4 /applications=/:"$root/example" /socket=tcp:127.0.0.1:9480 >"$run/fastcgi.log" 2>&1 &
+echo $! >"$run/fastcgi.pid"
+nginx -p "$root/" -c example/nginx.conf -e "$run/nginx-error.log"
+for i in $(seq 60); do
+	curl -sf -o /dev/null http://127.0.0.1:8480/ && break
+	sleep 2
+done
+echo "Example: http://127.0.0.1:8480/"
