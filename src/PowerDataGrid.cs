@@ -436,6 +436,17 @@ namespace CaltaDor.Web.UI
             }
             this.PagingMode = this.AllowCustomPaging && XmlFile == string.Empty ? PagingMode.NonCached : PagingMode.Cached;
 
+            //当显示全选框的时候增加一个样式代码
+            if (IsShowCheckAll && itest == 1)
+            {
+                itest = itest + 1;
+                TemplateColumn tcolumn = new TemplateColumn();
+                tcolumn.HeaderTemplate = new DataGridTemplate(ListItemType.Header, "选择");
+
+                tcolumn.ItemTemplate = new DataGridTemplate(ListItemType.Item, "选择");
+                this.Columns.Add(tcolumn);
+            }
+
             if (IsHighLight)
             {
                 this.Attributes.Add("oldValue", "#FFFFFF");
@@ -1058,17 +1069,6 @@ namespace CaltaDor.Web.UI
             }
             else
                 GetPageData();
-
-            //当显示全选框的时候增加一个样式代码
-            if (IsShowCheckAll && itest == 1)
-            {
-                itest = itest + 1;
-                TemplateColumn tcolumn = new TemplateColumn();
-                tcolumn.HeaderTemplate = new DataGridTemplate(ListItemType.Header, "选择");
-
-                tcolumn.ItemTemplate = new DataGridTemplate(ListItemType.Item, "选择");
-                this.Columns.Add(tcolumn);
-            }
 
             base.DataBind();
         }
