@@ -6,6 +6,8 @@
 		if (!IsPostBack)
 		{
 			xmlGrid.DataBind();
+			sqlGrid.DataBind();
+			pagedGrid.DataBind();
 		}
 	}
 </script>
@@ -16,6 +18,12 @@
 	<h3>XML</h3>
 	<cd:PowerDataGrid id="xmlGrid" runat="server" XmlFile="Products.xml" AllowPaging="true" PageSize="5"
 		AllowSorting="true" IsShowCheckAll="true" ItemShowLength="12" Width="600" />
+	<h3>SQL, all rows cached</h3>
+	<cd:PowerDataGrid id="sqlGrid" runat="server" TypeOfConnection="SQL" QueryCommand="SELECT * FROM products"
+		AllowPaging="true" PageSize="5" AllowSorting="true" IsShowCheckAll="true" Width="600" />
+	<h3>SQL, one window a page</h3>
+	<cd:PowerDataGrid id="pagedGrid" runat="server" TypeOfConnection="SQL" QueryCommand="SELECT * FROM products"
+		AllowPaging="true" AllowCustomPaging="true" PageSize="5" IsShowScorll="true" Height="150" Width="600" />
 </form>
 </body>
 </html>

@@ -1,0 +1,25 @@
+-- Sample table of the example's SQL grids; the SQL Server stand-in runs this script at start.
+CREATE TABLE products (id INTEGER PRIMARY KEY, name TEXT NOT NULL, price REAL);
+INSERT INTO products (id, name, price) VALUES
+(1, 'Watermelon', 3.5),
+(2, 'Apple', 1.2),
+(3, 'Mango', 2.75),
+(4, 'Blackcurrant jelly', 4.1),
+(5, 'Kiwi', 0.6),
+(6, 'Cherry', 6.25),
+(7, 'Dragon fruit', 5.0),
+(8, 'Banana', 0.95),
+(9, 'Pineapple chunks in syrup', 2.3),
+(10, 'Fig', 3.8),
+(11, 'Lemon', 0.45),
+(12, 'Elderberry', 7.1),
+(13, 'Grape', 2.9),
+(14, 'Quince', 3.15),
+(15, 'Orange', 0.8),
+(16, 'Date', 4.6),
+(17, 'Nectarine', 1.05),
+(18, 'Raspberry', 5.55),
+(19, 'Honeydew melon', 3.3),
+(20, 'Papaya', 2.2),
+(21, 'Tangerine', 0.7),
+(22, 'Strawberry', 4.4);
