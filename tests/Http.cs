@@ -11,12 +11,12 @@ namespace CaltaDor.Web.UI.Tests
 	/// </summary>
 	public static class Http
 	{
-		public const string Url = "http://127.0.0.1:8480/Default.aspx";
+		public const string Site = "http://127.0.0.1:8480/";
 
-		public static string Get()
+		public static string Get(string path = "Default.aspx")
 		{
 			using (WebClient web = new WebClient { Encoding = Encoding.UTF8 })
-				return web.DownloadString(Url);
+				return web.DownloadString(Site + path);
 		}
 
 		/// <summary>
@@ -43,7 +43,7 @@ namespace CaltaDor.Web.UI.Tests
 			using (WebClient web = new WebClient { Encoding = Encoding.UTF8 })
 			{
 				web.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
-				return web.UploadString(Url, body.ToString());
+				return web.UploadString(Site + "Default.aspx", body.ToString());
 			}
 		}
 
