@@ -260,7 +260,7 @@ namespace CaltaDor.Web.UI
         /// <summary>
         /// 获得或者设置默认的排序列。
         /// </summary>
-        private string m_DefaultSortColumn;
+        private string m_DefaultSortColumn = string.Empty;
 
         [Category("自定义类别"), Description("获得或者设置默认的排序列。"), DefaultValue(""), Bindable(true)]
         public string DefaultSortColumn
@@ -1039,7 +1039,7 @@ namespace CaltaDor.Web.UI
                 if (GetConnectionString() == string.Empty || QueryCommand == string.Empty)
                     return;
 
-            if (SortField != null && SortField != string.Empty)
+            if (!IsXml && SortField != null && SortField != string.Empty)
             {
                 int pos = SortField.IndexOf(" ");
                 string field = string.Empty;
@@ -1232,7 +1232,7 @@ namespace CaltaDor.Web.UI
         /// <returns></returns>
         private string GetSortFieldFromDefaultSortColumn()
         {
-            return string.Empty;
+            return DefaultSortColumn.ToLower();
         }
 
         /// <summary>
