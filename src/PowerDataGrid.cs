@@ -1777,12 +1777,18 @@ namespace CaltaDor.Web.UI
         /// <returns></returns>
         private DataView ExecutQuery(string strQuery)
         {
-            createFactory = new CreateFactory(TypeOfConnection);
-            IDbDataAdapter dataAdapter = createFactory.factory.CreateDataAdapter(
-                QueryCommand, GetConnectionString());
-            DataSet dataGridDataSetTem = new DataSet();
-            dataAdapter.Fill(dataGridDataSetTem);
-            DataView dvContent = dataGridDataSetTem.Tables[0].DefaultView;
+            DataView dvContent;
+            if (IsXml)
+                dvContent = GetMetaData(strQuery, GetConnectionString()).DefaultView;
+            else
+            {
+                createFactory = new CreateFactory(TypeOfConnection);
+                IDbDataAdapter dataAdapter = createFactory.factory.CreateDataAdapter(
+                    QueryCommand, GetConnectionString());
+                DataSet dataGridDataSetTem = new DataSet();
+                dataAdapter.Fill(dataGridDataSetTem);
+                dvContent = dataGridDataSetTem.Tables[0].DefaultView;
+            }
             dvContent.Sort = SortField;
 
             return dvContent;
@@ -1811,9 +1817,9 @@ namespace CaltaDor.Web.UI
         /// <returns></returns>
         private string CurrentPath(string physicalPath)
         {
-            int iLen = physicalPath.LastIndexOf("\\");
+            int iLen = physicalPath.LastIndexOf(Path.DirectorySeparatorChar);
             int iLenFileName = physicalPath.Length - iLen;
-            return physicalPath.Remove(iLen, iLenFileName) + "\\";
+            return physicalPath.Remove(iLen, iLenFileName) + Path.DirectorySeparatorChar;
         }
 
         /// <summary>
