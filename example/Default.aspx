@@ -20,10 +20,10 @@
 		AllowSorting="true" IsShowCheckAll="true" ItemShowLength="12" Width="600" />
 	<h3>SQL, all rows cached</h3>
 	<cd:PowerDataGrid id="sqlGrid" runat="server" TypeOfConnection="SQL" QueryCommand="SELECT * FROM products"
-		AllowPaging="true" PageSize="5" AllowSorting="true" IsShowCheckAll="true" Width="600" />
+		AllowPaging="true" PageSize="5" AllowSorting="true" DefaultSortColumn="Name" IsShowCheckAll="true" Width="600" />
 	<h3>SQL, one window a page</h3>
 	<cd:PowerDataGrid id="pagedGrid" runat="server" TypeOfConnection="SQL" QueryCommand="SELECT * FROM products"
-		AllowPaging="true" AllowCustomPaging="true" PageSize="5" IsShowScorll="true" Height="150" Width="600" />
+		AllowPaging="true" AllowCustomPaging="true" PageSize="5" AllowSorting="true" IsShowScorll="true" Height="150" Width="600" />
 </form>
 </body>
 </html>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -12,6 +13,11 @@ namespace CaltaDor.Web.UI.Tests
 	public static class Http
 	{
 		public const string Site = "http://127.0.0.1:8480/";
+
+		/// <summary>
+		/// The example site's folder, where Save and Print write their files.
+		/// </summary>
+		public static readonly string Folder = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../example"));
 
 		public static string Get(string path = "Default.aspx")
 		{

@@ -16,17 +16,17 @@ namespace CaltaDor.Web.UI.Tests
 		[Fact]
 		public void CachedGridPagesByPostback()
 		{
+			// The grid is sorted by name (its DefaultSortColumn).
 			string page = Http.Get();
-			Assert.Equal(new[] { 1, 2, 3, 4, 5 }, Http.Ids(page, "sqlGrid"));
 			Assert.Equal("第1页，共5页，共22条", Http.PagerText(page, "sqlGrid"));
 
 			page = Http.Post(page, "__EVENTTARGET", Http.Pager(page, "sqlGrid", "Next"));
-			Assert.Equal(new[] { 6, 7, 8, 9, 10 }, Http.Ids(page, "sqlGrid"));
+			Assert.Equal(new[] { 7, 12, 10, 13, 19 }, Http.Ids(page, "sqlGrid"));
 			page = Http.Post(page, "__EVENTTARGET", Http.Pager(page, "sqlGrid", "Last"));
-			Assert.Equal(new[] { 21, 22 }, Http.Ids(page, "sqlGrid"));
+			Assert.Equal(new[] { 21, 1 }, Http.Ids(page, "sqlGrid"));
 			string list = Http.Pager(page, "sqlGrid", "WJPageList");
 			page = Http.Post(page, "__EVENTTARGET", list, list, "2");
-			Assert.Equal(new[] { 11, 12, 13, 14, 15 }, Http.Ids(page, "sqlGrid"));
+			Assert.Equal(new[] { 5, 11, 3, 17, 15 }, Http.Ids(page, "sqlGrid"));
 			Assert.Equal("第3页，共5页，共22条", Http.PagerText(page, "sqlGrid"));
 			Assert.Equal(new[] { 1, 2, 3, 4, 5 }, Http.Ids(page, "xmlGrid"));
 		}

@@ -15,7 +15,7 @@ namespace CaltaDor.Web.UI.Tests
 		public void ShowsFirstPageWithCheckAllAndPagesForward()
 		{
 			XmlDocument xml = new XmlDocument();
-			xml.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../example/Products.xml"));
+			xml.Load(Path.Combine(Http.Folder, "Products.xml"));
 			int rows = xml.SelectNodes("/Products/Product").Count;
 			string page = Http.Get();
 
