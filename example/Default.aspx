@@ -12,7 +12,7 @@
 	}
 </script>
 <html>
-<head><title>PowerDataGrid example</title></head>
+<head><meta http-equiv="Content-Type" content="text/html; charset=utf-8" /><title>PowerDataGrid example</title></head>
 <body>
 <form id="form1" runat="server">
 	<h3>XML</h3>

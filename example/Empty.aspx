@@ -8,6 +8,7 @@
 	}
 </script>
 <html>
+<head><meta http-equiv="Content-Type" content="text/html; charset=utf-8" /></head>
 <body>
 <form id="form1" runat="server">
 	<cd:PowerDataGrid id="grid" runat="server" TypeOfConnection="SQL" QueryCommand="SELECT * FROM products WHERE price &lt; 0" AllowPaging="true" PageSize="5" />
