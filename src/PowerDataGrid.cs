@@ -482,12 +482,12 @@ namespace CaltaDor.Web.UI
                     
                     if (e.Item.ItemType == ListItemType.AlternatingItem)
                     {
-                        e.Item.Attributes.Add("onmouseout", "this.bgColor=document.getElementById('" + this.ClientID + "').oldValue");
+                        e.Item.Attributes.Add("onmouseout", "this.bgColor=document.getElementById('" + this.ClientID + "').getAttribute('oldValue')");
                         e.Item.Attributes.Add("bgColor", "#FFFFFF");
                     }
                     else
                     {
-                        e.Item.Attributes.Add("onmouseout", "this.bgColor=document.getElementById('" + this.ClientID + "').singleValue");
+                        e.Item.Attributes.Add("onmouseout", "this.bgColor=document.getElementById('" + this.ClientID + "').getAttribute('singleValue')");
                         e.Item.Attributes.Add("bgColor", "#FFFFFF");
                     }
                 }

@@ -37,6 +37,7 @@ namespace CaltaDor.Web.UI.Tests
 			Assert.Contains("<td title=\"Blackcurrant jelly\">Blackcurrant...</td>", grid);
 			Assert.Contains("<td>Watermelon</td>", grid);
 			Assert.Equal(5, grid.Split(new[] { "onmouseover=\"this.bgColor=&#39;#F8F8F8&#39;\"" }, StringSplitOptions.None).Length - 1);
+			Assert.Contains("onmouseout=\"this.bgColor=document.getElementById(&#39;xmlGrid&#39;).getAttribute(&#39;singleValue&#39;)\"", grid);
 		}
 	}
 }
