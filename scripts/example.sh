@@ -32,4 +32,5 @@ for i in $(seq 60); do
 	curl -sf -o /dev/null http://127.0.0.1:8480/ && break
 	sleep 2
 done
+curl -sf -o /dev/null http://127.0.0.1:8480/ || { echo "The example did not start: see $run/*.log" >&2; exit 1; }
 echo "Example: http://127.0.0.1:8480/"
