@@ -1,6 +1,4 @@
 using System.IO;
-using System.Net;
-using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -79,12 +77,9 @@ namespace CaltaDor.Web.UI.Tests
 			page = Http.Post(page, name, button, name.Substring(0, name.LastIndexOf('$') + 1) + "ddlExportFileType", type);
 			string url = Regex.Match(page, "<script language='javascript'>window.open\\('/([^']+)'\\)</script>").Groups[1].Value;
 			Assert.NotEqual("", url);
-			using (WebClient web = new WebClient { Encoding = Encoding.UTF8 })
-			{
-				string text = web.DownloadString(Http.Site + url);
-				File.Delete(Path.Combine(Http.Folder, url));
-				return url + "\n" + text;
-			}
+			string text = Http.Get(url);
+			File.Delete(Path.Combine(Http.Folder, url));
+			return url + "\n" + text;
 		}
 	}
 }
