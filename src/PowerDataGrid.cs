@@ -1204,8 +1204,8 @@ namespace CaltaDor.Web.UI
 
         public int GetQueryVirtualCount()
         {
-            string commandText = QueryCommand.ToUpper();
-            int orderbyIndex = commandText.IndexOf("ORDER BY");
+            string commandText = QueryCommand;
+            int orderbyIndex = commandText.IndexOf("ORDER BY", StringComparison.OrdinalIgnoreCase);
             if (orderbyIndex > 0)
             {
                 commandText = commandText.Substring(0, orderbyIndex);
@@ -1221,9 +1221,15 @@ namespace CaltaDor.Web.UI
             IDbCommand dbComm = createFactory.factory.CreateCommand(commandText, dbConn);
 
             dbComm.Connection.Open();
-            int TotalNumber = (int)dbComm.ExecuteScalar();
-            dbComm.Connection.Close();
-            return TotalNumber;
+            try
+            {
+                int TotalNumber = Convert.ToInt32(dbComm.ExecuteScalar());
+                return TotalNumber;
+            }
+            finally
+            {
+                dbComm.Connection.Close();
+            }
         }
 
         /// <summary>
