@@ -1098,7 +1098,7 @@ namespace CaltaDor.Web.UI
                 {
                     try
                     {
-                        dataGridDataSet.ReadXmlSchema(this.Context.Server.MapPath(XmlFile.Replace("xml", "xsd")));
+                        dataGridDataSet.ReadXmlSchema(this.Context.Server.MapPath(System.IO.Path.ChangeExtension(XmlFile, "xsd")));
                     }
                     catch (Exception ex)
                     {
@@ -1166,7 +1166,7 @@ namespace CaltaDor.Web.UI
                 DataSet ds = new DataSet();
                 try
                 {
-                    ds.ReadXmlSchema(this.Context.Server.MapPath(XmlFile.Replace("xml", "xsd")));
+                    ds.ReadXmlSchema(this.Context.Server.MapPath(System.IO.Path.ChangeExtension(XmlFile, "xsd")));
                 }
                 catch (Exception ex)
                 {
@@ -1527,7 +1527,7 @@ namespace CaltaDor.Web.UI
                         else
                         {
                             m_ExportWriter.Write(" <" + dv.Table.Columns[i].ToString() + ">");
-                            m_ExportWriter.Write(o.ToString().Replace("&", "&amp;").Replace("'", "&apos;"));
+                            m_ExportWriter.Write(o.ToString().Replace("&", "&amp;").Replace("'", "&apos;").Replace("<", "&lt;").Replace(">", "&gt;"));
                             m_ExportWriter.WriteLine("</" + dv.Table.Columns[i].ToString() + ">");
                         }
                     }
@@ -1583,7 +1583,7 @@ namespace CaltaDor.Web.UI
                             o = "";
 
                         m_ExportWriter.Write(" " + dv.Table.Columns[i].ToString() + "='");
-                        m_ExportWriter.Write(o.ToString().Replace("&", "&amp;").Replace("'", "&apos;"));
+                        m_ExportWriter.Write(o.ToString().Replace("&", "&amp;").Replace("'", "&apos;").Replace("<", "&lt;").Replace(">", "&gt;"));
                         m_ExportWriter.WriteLine("'");
                     }
                     m_ExportWriter.WriteLine(" />");
