@@ -1120,8 +1120,7 @@ namespace CaltaDor.Web.UI
                 Page.Cache.Insert(CacheKeyName, tableDataView, null, DateTime.Now.AddSeconds(CacheDuration), System.Web.Caching.Cache.NoSlidingExpiration);
             }
 
-            tableDataView.DefaultView.Sort = (IsSortAscending ? SortField : SortFieldDESC);
-            this.DataSource = tableDataView.DefaultView;
+            this.DataSource = new DataView(tableDataView, null, (IsSortAscending ? SortField : SortFieldDESC), DataViewRowState.CurrentRows);
             ValidatePageIndex();
             if (this.CurrentPageIndex == -1)
                 this.DataSource = null;
@@ -1795,7 +1794,7 @@ namespace CaltaDor.Web.UI
                 dataAdapter.Fill(dataGridDataSetTem);
                 dvContent = dataGridDataSetTem.Tables[0].DefaultView;
             }
-            dvContent.Sort = SortField;
+            dvContent.Sort = (IsSortAscending ? SortField : SortFieldDESC);
 
             return dvContent;
         }
