@@ -215,7 +215,7 @@ namespace CaltaDor.Web.UI
         [Category("自定义类别"), Description("获得或者设置Cache的有效时间，默认为180"), Bindable(true), DefaultValue(180)]
         public int CacheDuration
         {
-            get { return (System.Convert.ToInt32(m_CacheDuration)); }
+            get { return m_CacheDuration; }
             set { m_CacheDuration = value; }
         }
 
@@ -265,7 +265,7 @@ namespace CaltaDor.Web.UI
         [Category("自定义类别"), Description("获得或者设置默认的排序列。"), DefaultValue(""), Bindable(true)]
         public string DefaultSortColumn
         {
-            get { return Convert.ToString(m_DefaultSortColumn); }
+            get { return m_DefaultSortColumn; }
             set { m_DefaultSortColumn = value; }
         }
 
@@ -321,7 +321,7 @@ namespace CaltaDor.Web.UI
             get
             {
                 string sortFiled = string.Empty;
-                if (System.Convert.ToInt32(this.SortField.ToLower().IndexOf("asc")) >= 1)
+                if (this.SortField.ToLower().IndexOf("asc") >= 1)
                 {
                     sortFiled = this.SortField.ToLower().Replace(" asc", "###");
                     sortFiled = sortFiled.Replace(" desc", " asc");
@@ -346,7 +346,7 @@ namespace CaltaDor.Web.UI
         [Description("获得或者设置XML文件的路径。"), DefaultValue(""), Bindable(true), Category("自定义类别"), Editor(typeof(System.Web.UI.Design.XmlUrlEditor), typeof(System.Drawing.Design.UITypeEditor))]
         public string XmlFile
         {
-            get { return Convert.ToString(m_XmlFile); }
+            get { return m_XmlFile; }
             set { m_XmlFile = value; }
         }
         /// <summary>
@@ -1188,7 +1188,7 @@ namespace CaltaDor.Web.UI
             DataSet ds = new DataSet();
 
             createFactory = new CreateFactory(TypeOfConnection);
-            if (createFactory.factory.GetType().Name.ToString() == "SQLDBFactory")
+            if (createFactory.factory.GetType().Name == "SQLDBFactory")
             {
                 IDbDataAdapter dataAdapter = createFactory.factory.CreateDataAdapter("SET FMTONLY ON;" + cmdText + ";SET FMTONLY OFF;", ConnString);
                 dataAdapter.Fill(ds);
@@ -1216,7 +1216,7 @@ namespace CaltaDor.Web.UI
                 commandText = string.Format(PagingCommandText, commandText);
 
             createFactory = new CreateFactory(TypeOfConnection);
-            IDbConnection dbConn = (IDbConnection)createFactory.factory.CreateConnection(GetConnectionString());
+            IDbConnection dbConn = createFactory.factory.CreateConnection(GetConnectionString());
             IDbCommand dbComm = createFactory.factory.CreateCommand(commandText, dbConn);
 
             dbComm.Connection.Open();
@@ -1287,7 +1287,7 @@ namespace CaltaDor.Web.UI
                 commandText = string.Format(QueryCommandText, args);
 
             createFactory = new CreateFactory(TypeOfConnection);
-            IDbConnection dbConn = (IDbConnection)createFactory.factory.CreateConnection(GetConnectionString());
+            IDbConnection dbConn = createFactory.factory.CreateConnection(GetConnectionString());
             IDbCommand dbComm = createFactory.factory.CreateCommand(commandText, dbConn);
             return dbComm;
         }
