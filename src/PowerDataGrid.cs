@@ -661,7 +661,6 @@ namespace CaltaDor.Web.UI
             int subLength = 0;
             int nextResult = 0;
             int count = 1;
-            string temp;
 
             while (findReult <= maxLength && nextResult > -1)
             {
@@ -679,7 +678,6 @@ namespace CaltaDor.Web.UI
                         html = html.Insert(nextResult, "</tr></tbody><tfoot><tr");
                         break;
                     }
-                    temp = nextResult.ToString();
                     findReult = nextResult + 1;
                     count++;
                 }
@@ -1222,8 +1220,7 @@ namespace CaltaDor.Web.UI
             dbComm.Connection.Open();
             try
             {
-                int TotalNumber = Convert.ToInt32(dbComm.ExecuteScalar());
-                return TotalNumber;
+                return Convert.ToInt32(dbComm.ExecuteScalar());
             }
             finally
             {
@@ -1864,11 +1861,9 @@ namespace CaltaDor.Web.UI
         {
             string type = "html";
             Control ctrl = GetControl(btn.Parent.Controls, "ddlExportFileType");
-            DropDownList ddl = new DropDownList();
             if (ctrl != null)
             {
-                ddl = (DropDownList)ctrl;
-                type = ddl.SelectedValue;
+                type = ((DropDownList)ctrl).SelectedValue;
             }
             if (type == "html")
             {
