@@ -70,7 +70,7 @@ namespace CaltaDor.Web.UI
 
         private string _ExportString = string.Empty;
 
-        private int itest = 1;
+        private int checkAllColumnState = 1;
 
         /// <summary>
         /// 构造函数。
@@ -437,9 +437,9 @@ namespace CaltaDor.Web.UI
             this.PagingMode = this.AllowCustomPaging && XmlFile == string.Empty ? PagingMode.NonCached : PagingMode.Cached;
 
             //当显示全选框的时候增加一个样式代码
-            if (IsShowCheckAll && itest == 1)
+            if (IsShowCheckAll && checkAllColumnState == 1)
             {
-                itest = itest + 1;
+                checkAllColumnState = checkAllColumnState + 1;
                 TemplateColumn tcolumn = new TemplateColumn();
                 tcolumn.HeaderTemplate = new DataGridTemplate(ListItemType.Header, "选择");
 
